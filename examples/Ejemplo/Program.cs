@@ -1,5 +1,5 @@
-// Ejemplo: lo que hace un cliente VB6 con KNmPsegeBD.KNmPsege.
-// Uso: dotnet run --project examples/Ejemplo -- servidor:puerto usuario clave sentencia
+// Example: what a VB6 caller does with KNmPsegeBD.KNmPsege.
+// Usage: dotnet run --project examples/Ejemplo -- host:port user password sentence
 using KNmPsegeBD;
 using System;
 

@@ -49,7 +49,6 @@ namespace KNmPsegeWCF
         {
             string accion = peticion.Headers.Action;
             string op = accion.Substring(accion.LastIndexOf('/') + 1);
-            if (op != "ProgramLogin" && usuario == null) throw new FaultException("Sesión no iniciada");
             MethodInfo metodo = typeof(IKNmPsegeWCF).GetMethod(op);
             ParameterInfo[] pars = metodo.GetParameters();
             object[] args = new object[pars.Length];
@@ -64,11 +63,13 @@ namespace KNmPsegeWCF
             object resultado;
             try
             {
+                if (op != "ProgramLogin" && usuario == null) throw new Exception("Sesión no iniciada");
                 resultado = metodo.Invoke(this, args);
             }
-            catch (TargetInvocationException ex)
+            catch (Exception ex)
             {
-                throw new FaultException(ex.InnerException.Message);
+                // Mono sends no reply for a FaultException thrown here: the fault is built by hand
+                return Message.CreateMessage(peticion.Version, MessageFault.CreateFault(new FaultCode("Sender"), (ex.InnerException ?? ex).Message), accion + "Fault");
             }
             return Message.CreateMessage(peticion.Version, accion + "Response", new Cuerpo(escritor =>
             {

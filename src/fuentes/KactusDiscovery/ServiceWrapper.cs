@@ -6,7 +6,7 @@ namespace KactusDiscovery
     {
         public T Channel { get; private set; }
 
-        // valueA: servidor (host[:puerto]); valueB: nombre del servicio (KNmPsegeWCF)
+        // valueA: the server (host[:port]); valueB: the service's name (KNmPsegeWCF)
         public ServiceWrapper(string valueA, string valueB)
         {
             ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + valueA + "/" + valueB));
