@@ -1,4 +1,3 @@
-using KNmPsegeBD;
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -33,11 +32,13 @@ namespace KNmPsegeBD.Tests
         {
             TaskCompletionSource listo = new TaskCompletionSource();
             proceso = new Process { StartInfo = new ProcessStartInfo("mono", Path.Combine(AppContext.BaseDirectory, "KNmPsegeWCF", "KNmPsegeWCF.exe") + " " + Puerto) { RedirectStandardOutput = true, RedirectStandardError = true } };
-            proceso.OutputDataReceived += (s, e) =>
+            DataReceivedEventHandler guardar = (s, e) =>
             {
                 lock (salida) salida.AppendLine(e.Data);
                 if (e.Data != null && e.Data.StartsWith("Escuchando")) listo.TrySetResult();
             };
+            proceso.OutputDataReceived += guardar;
+            proceso.ErrorDataReceived += guardar;
             proceso.Start();
             proceso.BeginOutputReadLine();
             proceso.BeginErrorReadLine();
