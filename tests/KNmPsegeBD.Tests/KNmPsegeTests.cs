@@ -17,13 +17,12 @@ namespace KNmPsegeBD.Tests
         [Fact]
         public void ProgramLogin_AceptaYRechaza()
         {
-            KNmPsege psege = new KNmPsege();
+            using KNmPsege psege = new KNmPsege();
             psege.Set_Appserver("localhost:" + servidor.Puerto, "KNmPsegeWCF");
             Assert.Equal(1, psege.ProgramLogin(new object[] { "ana", "" }, out object salida, out string error));
             Assert.Equal("Usuario o clave vacíos", error);
             Assert.Equal(0, psege.ProgramLogin(new object[] { "ana", "clave" }, out salida, out error));
             Assert.Equal(new object[] { "ana" }, (object[])salida);
-            psege.Dispose();
         }
 
         [Fact]
@@ -31,7 +30,7 @@ namespace KNmPsegeBD.Tests
         {
             using KNmPsege psege = servidor.Conectar("ana");
             object dueno = null;
-            Assert.Same(DBNull.Value, psege.AS_ApplyUpdates("clientes", new object[] { "a", "b" }, 0, out int errores, ref dueno));
+            Assert.Same(DBNull.Value, psege.AS_ApplyUpdates("clientes", new object[] { "a", "b" }, 0, out _, ref dueno));
             object parametros = new object[] { "p" };
             object registros = psege.AS_GetRecords("clientes", -1, out int cuantos, 0, null, ref parametros, ref dueno);
             Assert.Equal(new object[] { "a", "b" }, (object[])registros);
