@@ -140,6 +140,7 @@ namespace KNmPsegeWCF
                 pStError = "Sentencia vacía";
                 return 1;
             }
+            if (sentencia.StartsWith("waitfor delay ")) Thread.Sleep(TimeSpan.Parse(sentencia.Substring(14).Trim('\'')));
             pDataOUT = new object[] { sentencia, empresa };
             pStError = "";
             return 0;

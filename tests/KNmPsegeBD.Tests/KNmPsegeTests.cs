@@ -1,5 +1,7 @@
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using System.Threading;
 using Xunit;
 
@@ -76,6 +78,12 @@ namespace KNmPsegeBD.Tests
             Assert.Equal(0, psege.EjecutarSQL(new object[] { "select 1" }, out object salida, out string error));
             Assert.Equal(new object[] { "select 1", "E01" }, (object[])salida);
             Assert.Equal("", error);
+            // a reply later than the channel's timeout: the sentence ran on the server and is not sent again
+            // (on a server of its own: Mono's stops answering once a client drops a connection it is still answering)
+            using Servidor propio = new Servidor();
+            using KNmPsege lento = propio.Conectar("ana");
+            ((IContextChannel)typeof(KNmPsege).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(lento)).OperationTimeout = TimeSpan.FromSeconds(1);
+            Assert.Contains("TimeoutException", Assert.Throws<COMException>(() => lento.EjecutarSQL(new object[] { "waitfor delay '00:00:03'" }, out _, out _)).Message);
         }
 
         [Fact]

@@ -35,6 +35,7 @@ namespace KNmPsegeBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null) ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IKNmPsegeWCF>(valueA, valueB).Channel;
         }
 
@@ -60,11 +61,9 @@ namespace KNmPsegeBD
                 object retorno = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (retorno == null) return DBNull.Value; else return retorno;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
-                InicializaServer();
-                object retorno = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (retorno == null) return DBNull.Value; else return retorno;
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -258,13 +257,13 @@ namespace KNmPsegeBD
             {
                 p_data_out = 0;
                 p_txtError = exComm.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException Timeex)
             {
                 p_data_out = 0;
                 p_txtError = Timeex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
@@ -450,14 +449,9 @@ namespace KNmPsegeBD
                 pDataOUT = datoOut;
                 return retorno;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
-                InicializaServer();
-                object[] pDatoIN = (object[])pDataIN;
-                object[] datoOut;
-                int retorno = com.EjecutarSQL(pDatoIN, out datoOut, out pStError);
-                pDataOUT = datoOut;
-                return retorno;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {
