@@ -77,7 +77,7 @@ namespace KNmPsegeBD
             if (Params is DBNull) Params = "";
             object[] arrParams;
             if (Params is object[] && !(Params is DBNull)) arrParams = (object[])Params;
-            else arrParams = new object[] { (object)Params };
+            else arrParams = new object[] { Params };
 
             try
             {
@@ -273,7 +273,7 @@ namespace KNmPsegeBD
 
         public int Generic(object pDataIN, out object pDataOUT)
         {
-            object[] pdata_in = default(object[]);
+            object[] pdata_in;
             if (pDataIN is DBNull) pdata_in = new object[] { "" }; else pdata_in = (object[])pDataIN;
             try
             {
