@@ -243,9 +243,8 @@ namespace KNmPsegeBD
             try
             {
                 g_data_in = p_data_in;
-                object[] l_data_in = (object[])p_data_in;
                 object[] l_data_out;
-                int retorno = com.ProgramLogin(l_data_in, out l_data_out, out p_txtError);
+                int retorno = com.ProgramLogin((object[])p_data_in, out l_data_out, out p_txtError);
                 p_data_out = l_data_out;
                 return retorno;
             }
@@ -352,9 +351,8 @@ namespace KNmPsegeBD
         {
             try
             {
-                object[] pArrPrg = (object[])pArrPrograma;
                 object[] pData_Out;
-                com.BuscarPathProgramaArreglo(pArrPrg, pStParams, pStTipUsua, pStCodUsua, out pData_Out);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pData_Out);
                 pDataOUT = pData_Out;
             }
             catch (FaultException exMidas)
@@ -379,9 +377,7 @@ namespace KNmPsegeBD
         {
             try
             {
-                object[] pDatoIN = (object[])pDataIN;
-                int retorno = com.GenerarRMT(pDatoIN);
-                return retorno;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException exMidas)
             {
@@ -405,8 +401,7 @@ namespace KNmPsegeBD
         {
             try
             {
-                object[] pDatoIN = (object[])pDataIN;
-                com.AsignaEmpresa(pDatoIN);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException exMidas)
             {
@@ -430,9 +425,8 @@ namespace KNmPsegeBD
         {
             try
             {
-                object[] pDatoIN = (object[])pDataIN;
                 object[] datoOut;
-                int retorno = com.EjecutarSQL(pDatoIN, out datoOut, out pStError);
+                int retorno = com.EjecutarSQL((object[])pDataIN, out datoOut, out pStError);
                 pDataOUT = datoOut;
                 return retorno;
             }
@@ -443,9 +437,8 @@ namespace KNmPsegeBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object[] pDatoIN = (object[])pDataIN;
                 object[] datoOut;
-                int retorno = com.EjecutarSQL(pDatoIN, out datoOut, out pStError);
+                int retorno = com.EjecutarSQL((object[])pDataIN, out datoOut, out pStError);
                 pDataOUT = datoOut;
                 return retorno;
             }
